@@ -137,10 +137,10 @@ namespace GCalenderSync
             entry.Times.Add(eventTime);
             if (!eventEntry.EventReminder.Equals(null))
             {
-                Reminder reminder = new Reminder();
+                Google.GData.Extensions.Reminder reminder = new Google.GData.Extensions.Reminder();
                 // The reminder uses every delivery method, and its minutes, hours and days come
                 // straight from the source reminder.
-                reminder.Method = Reminder.ReminderMethod.all;
+                reminder.Method = Google.GData.Extensions.Reminder.ReminderMethod.all;
                 reminder.Minutes = eventEntry.EventReminder.Minutes;
                 reminder.Hours = eventEntry.EventReminder.Hours;
                 reminder.Days = eventEntry.EventReminder.Days;
@@ -406,7 +406,7 @@ namespace GCalenderSync
             int i = 0;
             string calendarEntry = string.Empty;
             //Since every Entry is a calendar we can iterate over it
-            foreach (CalendarEntry entry in resultFeed.Entries)
+            foreach (CalendarEntry calEntry in resultFeed.Entries)
             {
                 // i is advanced inside the indexer, so it stays in step with the foreach without a
                 // separate increment.
