@@ -3,7 +3,12 @@
 // the process does.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using Google.GData.Client;
+using Google.GData.Extensions;
+using Ical.Net.CalendarComponents;
+using Ical.Net.DataTypes;
 
 namespace Google.GData.Calendar
 {
@@ -12,6 +17,7 @@ namespace Google.GData.Calendar
         private const string CalendarIdPrefix = "http://www.google.com/calendar/feeds/default/allcalendars/full/";
         private const string Confirmed = "http://schemas.google.com/g/2005#event.confirmed";
         private const string Canceled = "http://schemas.google.com/g/2005#event.canceled";
+        private const int MaxOccurrences = 500;
 
         private class Account
         {
@@ -115,7 +121,8 @@ namespace Google.GData.Calendar
 
         /// <summary>
         /// One calendar's events, or the one event named in the address (which throws when the
-        /// calendar lacks it). Cancelled events come only with "showdeleted=true".
+        /// calendar lacks it). Cancelled events come only with "showdeleted=true"; SingleEvents
+        /// asks for the occurrences of repeating events in their place.
         /// </summary>
         internal static EventFeed QueryEvents(CalendarService service, EventQuery query)
         {
@@ -132,7 +139,7 @@ namespace Google.GData.Calendar
                     return feed;
                 }
                 bool showDeleted = query.ExtraParameters != null && query.ExtraParameters.Contains("showdeleted=true");
-                foreach (EventEntry stored in calendar.Events)
+                foreach (EventEntry stored in query.SingleEvents ? SingleEvents(calendar) : calendar.Events)
                 {
                     if (showDeleted || stored.Status.Value != Canceled)
                     {
@@ -141,6 +148,66 @@ namespace Google.GData.Calendar
                 }
                 return feed;
             }
+        }
+
+        /// <summary>
+        /// The calendar's events with each repeating one replaced by its occurrences, and an
+        /// occurrence by the exception stored for it, if there is one.
+        /// </summary>
+        private static IEnumerable<EventEntry> SingleEvents(StoredCalendar calendar)
+        {
+            foreach (EventEntry stored in calendar.Events)
+            {
+                if (stored.Recurrence == null && stored.OriginalEvent == null)
+                {
+                    yield return stored;
+                }
+                else if (stored.Recurrence != null)
+                {
+                    foreach (EventEntry occurrence in Occurrences(stored))
+                    {
+                        yield return calendar.Events.Find(e => e.EventId == occurrence.EventId) ?? occurrence;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The series' occurrences as single events, evaluated by Ical.Net from the DTSTART,
+        /// DTEND and RRULE lines of its recurrence; an open-ended series is cut at MaxOccurrences.
+        /// </summary>
+        private static IEnumerable<EventEntry> Occurrences(EventEntry series)
+        {
+            string[] lines = series.Recurrence.Value.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            DateTime start = LocalTime(lines, "DTSTART");
+            TimeSpan length = LocalTime(lines, "DTEND") - start;
+            CalendarEvent calendarEvent = new CalendarEvent
+            {
+                DtStart = new CalDateTime(start),
+                RecurrenceRule = new RecurrencePattern(lines.First(l => l.StartsWith("RRULE:")).Substring("RRULE:".Length))
+            };
+            foreach (Occurrence occurrence in calendarEvent.GetOccurrences().Take(MaxOccurrences))
+            {
+                DateTime occurrenceStart = occurrence.Period.StartTime.Value;
+                EventEntry single = (EventEntry)series.Copy();
+                single.EventId = series.EventId + "_" + occurrenceStart.ToString("yyyyMMdd'T'HHmmss", CultureInfo.InvariantCulture);
+                single.OriginalEvent = new OriginalEvent { IdOriginal = series.EventId, OriginalStartTime = new When(occurrenceStart, occurrenceStart + length) };
+                single.Times.Clear();
+                single.Times.Add(new When(occurrenceStart, occurrenceStart + length));
+                single.Recurrence = null;
+                yield return single;
+            }
+        }
+
+        /// <summary>
+        /// Reads the local time after the last ':' of the named line: yyyyMMdd, optionally
+        /// followed by Thhmmss.
+        /// </summary>
+        private static DateTime LocalTime(string[] lines, string name)
+        {
+            string line = lines.First(l => l.StartsWith(name));
+            string value = line.Substring(line.LastIndexOf(':') + 1).TrimEnd('Z');
+            return DateTime.ParseExact(value, new[] { "yyyyMMdd", "yyyyMMdd'T'HHmmss" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
         }
 
         /// <summary>
@@ -172,18 +239,35 @@ namespace Google.GData.Calendar
         }
 
         /// <summary>
-        /// Replaces the stored event of the same id and stamps it updated now.
+        /// Replaces the stored event of the same id and stamps it updated now. An occurrence of a
+        /// repeating event that is not stored yet is stored as its exception, in the series'
+        /// calendar. A recurrence with no value is dropped.
         /// </summary>
         internal static EventEntry Update(CalendarService service, EventEntry entry)
         {
             lock (accounts)
             {
+                Account account = SignIn(service);
                 StoredCalendar calendar;
-                EventEntry stored = FindEvent(SignIn(service), entry.EventId, out calendar)
-                    ?? throw new ArgumentException("No such event: " + entry.EventId);
+                EventEntry stored = FindEvent(account, entry.EventId, out calendar);
                 EventEntry updated = (EventEntry)entry.Copy();
                 updated.Updated = DateTime.Now;
-                calendar.Events[calendar.Events.IndexOf(stored)] = updated;
+                if (updated.Recurrence != null && string.IsNullOrEmpty(updated.Recurrence.Value))
+                {
+                    updated.Recurrence = null;
+                }
+                if (stored != null)
+                {
+                    calendar.Events[calendar.Events.IndexOf(stored)] = updated;
+                }
+                else if (entry.OriginalEvent != null && FindEvent(account, entry.OriginalEvent.IdOriginal, out calendar) != null)
+                {
+                    calendar.Events.Add(updated);
+                }
+                else
+                {
+                    throw new ArgumentException("No such event: " + entry.EventId);
+                }
                 return (EventEntry)updated.Copy();
             }
         }

@@ -265,6 +265,88 @@ namespace GCalenderSync.Tests
             Assert.Equal(new[] { EventType.Deleted, EventType.New }, events.Select(e => e.EType));
         }
 
+        private static GenericEvent NewSeries(string eventId, string feedString)
+        {
+            GenericEvent series = NewEvent(eventId, "Standup", feedString);
+            series.IsRecurrence = true;
+            return series;
+        }
+
+        /// <summary>
+        /// Mondays and Wednesdays from Monday 1 March 2027, 10:00 to 11:30, five times.
+        /// </summary>
+        private static RecurrenceEvent WeeklyOnMondayAndWednesday()
+        {
+            return new RecurrenceEvent
+            {
+                _StartTime = new DateTime(2027, 3, 1, 10, 0, 0).ToString("G"),
+                _EndTime = new DateTime(2027, 3, 1, 11, 30, 0).ToString("G"),
+                _RecurrenceType = GCRecurrenceType.gcRecursWeekly,
+                _eDaysOfweekMaask = GCDaysOfWeek.MO | GCDaysOfWeek.WE,
+                _Occurrences = 5,
+                _Interval = 1
+            };
+        }
+
+        [Fact]
+        public void CreateRecurrentEvent_IsReadBackWithItsPattern()
+        {
+            string user;
+            GCalenderSyncHelper helper = SignIn(out user);
+            helper.CreateRecurrentEvent(NewSeries("OL-1", PrimaryId(user)), WeeklyOnMondayAndWednesday());
+
+            GenericEvent[] events;
+            helper.GetAllEvents("", out events);
+
+            GenericEvent read = Assert.Single(events);
+            Assert.True(read.IsRecurrence);
+            Assert.Equal("OL-1", read.EventID);
+            Assert.Equal(GCRecurrenceType.gcRecursWeekly, read.Recurrence._RecurrenceType);
+            Assert.Equal(GCDaysOfWeek.MO | GCDaysOfWeek.WE, read.Recurrence._eDaysOfweekMaask);
+            Assert.Equal(5, read.Recurrence._Occurrences);
+            Assert.Equal(new DateTime(2027, 3, 1, 10, 0, 0), Convert.ToDateTime(read.StartTime));
+            Assert.Equal(new DateTime(2027, 3, 1, 11, 30, 0), Convert.ToDateTime(read.EndTime));
+            Assert.Equal(90, read.Duration);
+        }
+
+        [Fact]
+        public void AddRecurrentExpection_MovesAndCancelsOccurrences_ReadBackByGetRecurrentExEvents()
+        {
+            string user;
+            GCalenderSyncHelper helper = SignIn(out user);
+            helper.CreateRecurrentEvent(NewSeries("OL-1", PrimaryId(user)), WeeklyOnMondayAndWednesday());
+
+            helper = SignInAgain(user);
+            GenericEvent moved = NewEvent("OL-1_20270303", "Standup moved", PrimaryId(user));
+            moved.StartTime = new DateTime(2027, 3, 3, 14, 0, 0).ToString("G");
+            moved.EndTime = new DateTime(2027, 3, 3, 15, 30, 0).ToString("G");
+            moved.OriginalStartTime = new DateTime(2027, 3, 3).ToString("d");
+            moved.EType = EventType.Updated;
+            moved.LastModificationTime = DateTime.Now.AddMinutes(1).ToString("G");
+            helper.AddRecurrentExpection(moved);
+            GenericEvent cancelled = NewEvent("OL-1_20270308", "Standup", PrimaryId(user));
+            cancelled.StartTime = new DateTime(2027, 3, 8, 10, 0, 0).ToString("G");
+            cancelled.EndTime = new DateTime(2027, 3, 8, 11, 30, 0).ToString("G");
+            cancelled.OriginalStartTime = new DateTime(2027, 3, 8).ToString("d");
+            cancelled.EType = EventType.Deleted;
+            helper.AddRecurrentExpection(cancelled);
+
+            GenericEvent[] exceptions;
+            helper.GetRecurrentExEvents("", out exceptions);
+
+            Assert.Equal(2, exceptions.Length);
+            Assert.Equal(EventType.Deleted, exceptions[0].EType);
+            Assert.Equal(new DateTime(2027, 3, 8, 10, 0, 0).ToString(), exceptions[0].OriginalStartTime);
+            Assert.Equal("Standup moved", exceptions[1].Title);
+            Assert.Equal(new DateTime(2027, 3, 3, 14, 0, 0), Convert.ToDateTime(exceptions[1].StartTime));
+            Assert.Equal(new DateTime(2027, 3, 3, 15, 30, 0), Convert.ToDateTime(exceptions[1].EndTime));
+            Assert.Equal(new DateTime(2027, 3, 3, 10, 0, 0).ToString(), exceptions[1].OriginalStartTime);
+            Assert.Equal("OL-1", exceptions[1].EventID);
+            GenericEvent[] events;
+            helper.GetAllEvents("", out events);
+            Assert.Equal("Standup", Assert.Single(events).Title);
+        }
+
         [Fact]
         public void LogWrite_AppendsTheMessageAsALine()
         {
