@@ -267,8 +267,8 @@ namespace GCalenderSync
         #endregion
 
         /// <summary>
-        /// Writes this event into a service entry. Location, the "olid" property and reminders are
-        /// added, not replaced, so calling it twice on the same entry adds them twice.
+        /// Writes this event into a service entry. The location replaces the entry's own; the "olid"
+        /// property and reminders are added, not replaced, so calling it twice adds them twice.
         /// </summary>
         internal void CopyTo(ref Google.GData.Calendar.EventEntry entry)
         {
@@ -278,6 +278,7 @@ namespace GCalenderSync
 
             Google.GData.Extensions.Where newWhere = new Google.GData.Extensions.Where();
             newWhere.ValueString = this.Location;
+            entry.Locations.Clear();
             entry.Locations.Add(newWhere);
 
 

@@ -231,6 +231,7 @@ namespace GCalenderSync.Tests
             newer.StartTime = new DateTime(2027, 3, 2, 8, 0, 0).ToString("G");
             newer.EndTime = new DateTime(2027, 3, 2, 9, 0, 0).ToString("G");
             newer.Duration = 60;
+            newer.Location = "Room 9";
             newer.LastModificationTime = DateTime.Now.AddMinutes(1).ToString("G");
             helper.EditEvent(newer);
             GenericEvent older = NewEvent("OL-2", "Second renamed", PrimaryId(user));
@@ -246,6 +247,7 @@ namespace GCalenderSync.Tests
             Assert.Equal(new[] { "First moved", "Second", "Third renamed" }, events.Select(e => e.Title));
             Assert.Equal(new DateTime(2027, 3, 2, 8, 0, 0), Convert.ToDateTime(events[0].StartTime));
             Assert.Equal(60, events[0].Duration);
+            Assert.Equal("Room 9", events[0].Location);
         }
 
         [Fact]
@@ -322,6 +324,7 @@ namespace GCalenderSync.Tests
             moved.EndTime = new DateTime(2027, 3, 3, 15, 30, 0).ToString("G");
             moved.OriginalStartTime = new DateTime(2027, 3, 3).ToString("d");
             moved.EType = EventType.Updated;
+            moved.Location = "Video call";
             moved.LastModificationTime = DateTime.Now.AddMinutes(1).ToString("G");
             helper.AddRecurrentExpection(moved);
             GenericEvent cancelled = NewEvent("OL-1_20270308", "Standup", PrimaryId(user));
@@ -338,6 +341,7 @@ namespace GCalenderSync.Tests
             Assert.Equal(EventType.Deleted, exceptions[0].EType);
             Assert.Equal(new DateTime(2027, 3, 8, 10, 0, 0).ToString(), exceptions[0].OriginalStartTime);
             Assert.Equal("Standup moved", exceptions[1].Title);
+            Assert.Equal("Video call", exceptions[1].Location);
             Assert.Equal(new DateTime(2027, 3, 3, 14, 0, 0), Convert.ToDateTime(exceptions[1].StartTime));
             Assert.Equal(new DateTime(2027, 3, 3, 15, 30, 0), Convert.ToDateTime(exceptions[1].EndTime));
             Assert.Equal(new DateTime(2027, 3, 3, 10, 0, 0).ToString(), exceptions[1].OriginalStartTime);
