@@ -135,7 +135,8 @@ namespace GCalenderSync
             }
 
             entry.Times.Add(eventTime);
-            if (!eventEntry.EventReminder.Equals(null))
+            // An unset reminder is the struct's default value, and then none is written.
+            if (!eventEntry.EventReminder.Equals(default(Reminder)))
             {
                 Google.GData.Extensions.Reminder reminder = new Google.GData.Extensions.Reminder();
                 // The reminder uses every delivery method, and its minutes, hours and days come

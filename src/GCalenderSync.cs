@@ -3,6 +3,7 @@ using Google.GData.Client;
 using Google.GData.Extensions;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -147,10 +148,8 @@ namespace GCalenderSync
             }
             else if (string.IsNullOrEmpty(_PatternEndDate) == false)
             {
-                // Separators are stripped from the stored date text, so UNTIL relies on
-                // _PatternEndDate already being ordered year, month, day for the result to be a
-                // valid date value.
-                string endDate = _PatternEndDate.Replace("/", "").Replace(":", "").Replace(" ", "");
+                // Written in the same compact form as the start and end times.
+                string endDate = string.Format("{0:s}", Convert.ToDateTime(_PatternEndDate)).Replace("-", "").Replace(":", "");
                 builder.Append(";" + UNTIL + endDate);
             }
 
@@ -166,7 +165,11 @@ namespace GCalenderSync
                     builder.Append(";" + BYMONTHDAY + _DayOfMonth);
                     break;
                 case GCRecurrenceType.gcRecursWeekly:
-                    builder.Append(";" + BYDAY + _DayOfWeekMask);
+                    // With no days the rule repeats on the start's weekday, and BYDAY is left out.
+                    if (_eDaysOfweekMaask != 0)
+                    {
+                        builder.Append(";" + BYDAY + _DayOfWeekMask);
+                    }
                     break;
                 case GCRecurrenceType.gcRecursMonthNth:
                     // Nth patterns put the instance before the days, for example _Instance 2 and
@@ -367,16 +370,15 @@ namespace GCalenderSync
 
         private void GetInstance(ref string _DayOfWeekMask)
         {
-            // A single entry like "2TU" has length 3 and no comma, so the first character becomes
-            // _Instance (2) and the mask becomes "TU". Lists such as "MO,WE" are left whole and no
-            // instance is taken. Only one digit is read, so "-1SU" gives instance 0 and mask
-            // "1SU".
+            // A single entry like "2TU" or "-1SU" has no comma, so all but its last two characters
+            // become _Instance (2 or -1) and the mask becomes the day ("TU" or "SU"). Lists such as
+            // "MO,WE" are left whole and no instance is taken.
             if (_DayOfWeekMask.Length > 2 && _DayOfWeekMask.Contains(",") == false)
             {
                 int instanceNumber;
-                Int32.TryParse(_DayOfWeekMask.Substring(0, 1), out instanceNumber);
+                Int32.TryParse(_DayOfWeekMask.Substring(0, _DayOfWeekMask.Length - 2), out instanceNumber);
                 _Instance = instanceNumber;
-                _DayOfWeekMask = _DayOfWeekMask.Remove(0, 1);
+                _DayOfWeekMask = _DayOfWeekMask.Remove(0, _DayOfWeekMask.Length - 2);
                 // This promotion depends on FREQ having appeared earlier in the RRULE line; if
                 // BYDAY comes first, the type is still Daily here and stays Daily while _Instance
                 // is set.
@@ -415,9 +417,9 @@ namespace GCalenderSync
 
         /// <summary>
         /// Expects "yyyyMMdd" optionally followed by "Thhmmss" and a trailing "Z". For example,
-        /// "20240115T093000Z" becomes 01/15/2024 09:30:00, then one day is added because of the Z,
-        /// and the result is formatted with "G". Input shorter than 8 characters, or between 9 and
-        /// 14 characters, throws from Substring.
+        /// "20240115T093000Z" becomes 01/15/2024 09:30:00, which the Z marks as UTC and which is
+        /// turned into local time, and the result is formatted with "G". Input shorter than 8
+        /// characters, or between 9 and 14 characters, throws from Substring.
         /// </summary>
         private string ConvertToDateFormat(string dateString)
         {
@@ -449,15 +451,14 @@ namespace GCalenderSync
             currentDateTime = string.Format("{0}/{1}/{2} {3}:{4}:{5}", month, day, year, hours, minutes, seconds);
 
             DateTime PatternEndDate;
-            // If the text cannot be parsed, the result is DateTime.MinValue and no error is
-            // raised.
-            DateTime.TryParse(currentDateTime, out PatternEndDate);
+            // The text is month first, so it is read with the invariant culture. If it cannot be
+            // parsed, the result is DateTime.MinValue and no error is raised.
+            DateTime.TryParse(currentDateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out PatternEndDate);
 
-            // A UTC value ("Z") is moved one day forward, and its time is otherwise left
-            // unconverted.
+            // A UTC value ("Z") is turned into local time.
             if (dateString.Contains("Z"))
             {
-                PatternEndDate = PatternEndDate.AddDays(1);
+                PatternEndDate = DateTime.SpecifyKind(PatternEndDate, DateTimeKind.Utc).ToLocalTime();
             }
             currentDateTime = string.Format("{0:G}", PatternEndDate);
          
@@ -563,17 +564,13 @@ namespace GCalenderSync
         [DispId(108)]
         void GetAllEvents(string lastSyncTime, out GenericEvent[] googleEvents);
 
-        /// <summary>
-        /// This shares DispId 108 with GetAllEvents, and createCalendar below shares 109 with
-        /// createCalendars, so late-bound callers cannot tell these pairs apart by dispatch id.
-        /// </summary>
-        [DispId(108)]
+        [DispId(111)]
         void getAllCalendars(out CalendarDetails[] calNames);
 
         [DispId(109)]
         void createCalendars(CalendarDetails[] olCal);
 
-        [DispId(109)]
+        [DispId(112)]
         void createCalendar(CalendarDetails olCal, out string feedString);
 
         [DispId(110)]

@@ -100,18 +100,18 @@ namespace GCalenderSync
 
 
         /// <summary>
-        /// Only calendars whose name does not match an existing calendar id are created.
+        /// Only calendars whose name does not match an existing calendar's name are created.
         /// </summary>
         public void createCalendars(CalendarDetails[] olCal)
         {
             CalendarDetails[] gCalendars;
             _service.getAllCalendars(out gCalendars);
             List<CalendarDetails> newCalList = new List<CalendarDetails>();
-            string[] gCalendarIds = getAllCalendarIds(ref gCalendars);
+            string[] gCalendarNames = gCalendars.Select(gCal => gCal.CalName).ToArray();
 
             foreach (CalendarDetails cal in olCal)
             {
-                if (!gCalendarIds.Contains(cal.CalName))
+                if (!gCalendarNames.Contains(cal.CalName))
                 {
                     newCalList.Add(cal);
                 }
@@ -260,15 +260,14 @@ namespace GCalenderSync
         #region ComPareTo
         public int CompareTo(GenericEvent other)
         {
-            // Ordinal-style string compare of the formatted start times, not a chronological one.
-            return StartTime.CompareTo(other.StartTime);
+            return Convert.ToDateTime(StartTime).CompareTo(Convert.ToDateTime(other.StartTime));
         }
 
         #endregion
 
         /// <summary>
-        /// Writes this event into a service entry. The location replaces the entry's own; the "olid"
-        /// property and reminders are added, not replaced, so calling it twice adds them twice.
+        /// Writes this event into a service entry. The location and a set reminder replace the
+        /// entry's own, and an "olid" property with this id is added only when the entry lacks one.
         /// </summary>
         internal void CopyTo(ref Google.GData.Calendar.EventEntry entry)
         {
@@ -286,7 +285,10 @@ namespace GCalenderSync
             // This extended property holds the Outlook id, and fillOutlookEventId reads it back on
             // the next sync.
             googleEventElement.Name = "olid";
-            entry.ExtensionElements.Add(googleEventElement);
+            if (!entry.ExtensionElements.OfType<Google.GData.Extensions.ExtendedProperty>().Any(p => p.Name == "olid" && p.Value == googleEventElement.Value))
+            {
+                entry.ExtensionElements.Add(googleEventElement);
+            }
 
                      
 
@@ -308,9 +310,8 @@ namespace GCalenderSync
             }
 
            
-            // A struct never equals null, so this branch always runs and a reminder is always
-            // written; an unset reminder gives zero days, hours and minutes.
-            if (!this.EventReminder.Equals(null))
+            // An unset reminder is the struct's default value, and then none is written.
+            if (!this.EventReminder.Equals(default(Reminder)))
             {
               
                 Google.GData.Extensions.Reminder rem = new Google.GData.Extensions.Reminder();
@@ -320,6 +321,7 @@ namespace GCalenderSync
                 rem.Days = this.EventReminder.Days;
                 rem.Minutes = this.EventReminder.Minutes;
                 entry.Reminder = rem;
+                entry.Reminders.Clear();
                 entry.Reminders.Add(entry.Reminder);
 
             }

@@ -153,7 +153,7 @@ namespace GCalenderSync
                     // Finds an earlier event in this batch that has the same non-empty Outlook id,
                     // such as a recurring series split into two entries.
                     IEnumerable<GenericEvent> genericEventLookUp = googleGenericArrayList.Where(
-                        e => (e.EventID != "") && e.EventID == genericEvent.EventID
+                        e => !string.IsNullOrEmpty(e.EventID) && e.EventID == genericEvent.EventID
                     );
 
                     //Modify recurrence

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using GCalenderSync;
 using Google.GData.Calendar;
@@ -111,7 +113,7 @@ namespace GCalenderSync.Tests
         }
 
         [Fact]
-        public void CreateCalendars_SkipsOneNamedAsAnExistingCalendarId()
+        public void CreateCalendars_SkipsOneNamedAsAnExistingCalendar()
         {
             string user;
             GCalenderSyncHelper helper = SignIn(out user);
@@ -119,7 +121,7 @@ namespace GCalenderSync.Tests
             helper.createCalendars(new[]
             {
                 new CalendarDetails { CalName = "Home", CalDescription = "Family" },
-                new CalendarDetails { CalName = PrimaryId(user), CalDescription = "Same as the primary id" },
+                new CalendarDetails { CalName = user, CalDescription = "Same name as the primary calendar" },
                 new CalendarDetails { CalName = "Sport", CalDescription = "Matches" }
             });
 
@@ -148,11 +150,16 @@ namespace GCalenderSync.Tests
             string user;
             GCalenderSyncHelper helper = SignIn(out user);
             helper.CreateEvent(NewEvent("OL-1", "Review", PrimaryId(user)));
+            GenericEvent noReminder = NewEvent("OL-2", "Call", PrimaryId(user));
+            noReminder.EventReminder = default(Reminder);
+            helper.CreateEvent(noReminder);
 
             GenericEvent[] events;
             helper.GetAllEvents("", out events);
 
-            GenericEvent read = Assert.Single(events);
+            Assert.Equal(2, events.Length);
+            Assert.Equal(default(Reminder), events[1].EventReminder);
+            GenericEvent read = events[0];
             Assert.Equal("Review", read.Title);
             Assert.Equal("Agenda", read.Contents);
             Assert.Equal("Room 4", read.Location);
@@ -221,7 +228,9 @@ namespace GCalenderSync.Tests
             GCalenderSyncHelper helper = SignIn(out user);
             helper.CreateEvent(NewEvent("OL-1", "First", PrimaryId(user)));
             helper.CreateEvent(NewEvent("OL-2", "Second", PrimaryId(user)));
-            helper.CreateEvent(NewEvent("OL-3", "Third", PrimaryId(user)));
+            GenericEvent third = NewEvent("OL-3", "Third", PrimaryId(user));
+            third.EventReminder = default(Reminder);
+            helper.CreateEvent(third);
             GenericEvent[] events;
             helper.GetAllEvents("", out events);
             string thirdOnlineId = events[2].GCalEventId;
@@ -240,6 +249,7 @@ namespace GCalenderSync.Tests
             // No source id matches: the stored online id finds the event.
             GenericEvent byOnlineId = NewEvent("OL-9", "Third renamed", PrimaryId(user));
             byOnlineId.GCalEventId = thirdOnlineId;
+            byOnlineId.EventReminder = default(Reminder);
             byOnlineId.LastModificationTime = DateTime.Now.AddMinutes(1).ToString("G");
             helper.EditEvent(byOnlineId);
 
@@ -248,6 +258,11 @@ namespace GCalenderSync.Tests
             Assert.Equal(new DateTime(2027, 3, 2, 8, 0, 0), Convert.ToDateTime(events[0].StartTime));
             Assert.Equal(60, events[0].Duration);
             Assert.Equal("Room 9", events[0].Location);
+            Assert.Equal(default(Reminder), events[2].EventReminder);
+            // The edit replaces the reminder and keeps the one "olid" property.
+            EventEntry stored = CalendarHelper.GetAllEvents(CalendarHelper.GetService("Tests", user, Password), null, "")[0].events[0];
+            Assert.Single(stored.Reminders);
+            Assert.Single(stored.ExtensionElements.OfType<Google.GData.Extensions.ExtendedProperty>());
         }
 
         [Fact]
@@ -297,10 +312,19 @@ namespace GCalenderSync.Tests
             GCalenderSyncHelper helper = SignIn(out user);
             helper.CreateRecurrentEvent(NewSeries("OL-1", PrimaryId(user)), WeeklyOnMondayAndWednesday());
 
+            // Two series with no source id are two events, and the first keeps its end date.
+            RecurrenceEvent untilJune = WeeklyOnMondayAndWednesday();
+            untilJune._Occurrences = 0;
+            untilJune._PatternEndDate = new DateTime(2027, 6, 1).ToString("G");
+            helper.CreateRecurrentEvent(NewSeries(null, PrimaryId(user)), untilJune);
+            helper.CreateRecurrentEvent(NewSeries(null, PrimaryId(user)), WeeklyOnMondayAndWednesday());
+
             GenericEvent[] events;
             helper.GetAllEvents("", out events);
 
-            GenericEvent read = Assert.Single(events);
+            Assert.Equal(3, events.Length);
+            Assert.Equal(new DateTime(2027, 6, 1), Convert.ToDateTime(events[1].Recurrence._PatternEndDate));
+            GenericEvent read = events[0];
             Assert.True(read.IsRecurrence);
             Assert.Equal("OL-1", read.EventID);
             Assert.Equal(GCRecurrenceType.gcRecursWeekly, read.Recurrence._RecurrenceType);
@@ -349,6 +373,14 @@ namespace GCalenderSync.Tests
             GenericEvent[] events;
             helper.GetAllEvents("", out events);
             Assert.Equal("Standup", Assert.Single(events).Title);
+        }
+
+        [Fact]
+        public void ComInterface_GivesEachMethodItsOwnDispatchId()
+        {
+            int[] ids = typeof(IGCalenderSync).GetMethods().Select(m => m.GetCustomAttribute<DispIdAttribute>().Value).ToArray();
+
+            Assert.Equal(ids.Length, ids.Distinct().Count());
         }
 
         [Fact]
