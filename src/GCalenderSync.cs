@@ -104,8 +104,8 @@ namespace GCalenderSync
             _DayOfWeekMask = Enum.Format(typeof(GCDaysOfWeek), _eDaysOfweekMaask, "g").Replace(" ", "");
             // The "s" format with '-' and ':' removed gives a compact value, for example
             // 2024-01-15T09:30:00 becomes 20240115T093000.
-            string startTime = string.Format("{0:s}", startTimeInSameTimeZone).Replace("-", "").Replace(":", ""); ;
-            string endTime = string.Format("{0:s}", endTimeInSameTimeZone).Replace("-", "").Replace(":", ""); ;
+            string startTime = string.Format("{0:s}", startTimeInSameTimeZone).Replace("-", "").Replace(":", "");
+            string endTime = string.Format("{0:s}", endTimeInSameTimeZone).Replace("-", "").Replace(":", "");
 
             StringBuilder builder = new StringBuilder();
             builder.Append(STARTTIMEZONE + startTime);
@@ -257,14 +257,14 @@ namespace GCalenderSync
                     {
                         string[] rruleValues = eventLine.Split(semicolonChar);
 
-                        foreach (string sunValue in rruleValues)
+                        foreach (string rulePart in rruleValues)
                         {
                             // The FREQ constant includes "RRULE:", so it only matches the first
                             // semicolon-separated piece of the RRULE line, which is where FREQ
                             // must appear.
-                            if (sunValue.StartsWith(RecurrenceEvent.FREQ))
+                            if (rulePart.StartsWith(RecurrenceEvent.FREQ))
                             {
-                                recurrenceType = GetValue(sunValue, RecurrenceEvent.FREQ);
+                                recurrenceType = GetValue(rulePart, RecurrenceEvent.FREQ);
 
                                 if (recurrenceType.Equals(RecurrenceEvent.WEEKLY))
                                 {
@@ -287,25 +287,25 @@ namespace GCalenderSync
                                     _RecurrenceType = GCRecurrenceType.olRecursYearly;
                                 }
                             }
-                            else if (sunValue.StartsWith(RecurrenceEvent.UNTIL))
+                            else if (rulePart.StartsWith(RecurrenceEvent.UNTIL))
                             {
                                 _NoEndDate = false;
-                                string endDate = GetValue(sunValue, RecurrenceEvent.UNTIL);
+                                string endDate = GetValue(rulePart, RecurrenceEvent.UNTIL);
                                 _PatternEndDate = ConvertToDateFormat(endDate);
                             }
-                            else if (sunValue.StartsWith(RecurrenceEvent.COUNT))
+                            else if (rulePart.StartsWith(RecurrenceEvent.COUNT))
                             {
-                                string count = GetValue(sunValue, RecurrenceEvent.COUNT);
+                                string count = GetValue(rulePart, RecurrenceEvent.COUNT);
                                 int occurences;
                                 // A COUNT that fails to parse leaves 0, which ConstructValue
                                 // treats as no count.
                                 Int32.TryParse(count, out occurences);
                                 _Occurrences = occurences;
                             }
-                            else if (sunValue.StartsWith(RecurrenceEvent.BYDAY))
+                            else if (rulePart.StartsWith(RecurrenceEvent.BYDAY))
                             {
                                 //BYDAY=2TU
-                                _DayOfWeekMask = GetValue(sunValue, RecurrenceEvent.BYDAY);
+                                _DayOfWeekMask = GetValue(rulePart, RecurrenceEvent.BYDAY);
                                 // Only entries longer than two characters can carry an instance
                                 // prefix, so a bare "TU" skips GetInstance.
                                 if (_DayOfWeekMask.Length > 2)
@@ -344,20 +344,20 @@ namespace GCalenderSync
                                 }
 
                             }
-                            else if (sunValue.StartsWith(RecurrenceEvent.INTERVAL))
+                            else if (rulePart.StartsWith(RecurrenceEvent.INTERVAL))
                             {
-                                string count = GetValue(sunValue, RecurrenceEvent.INTERVAL);
+                                string intervalValue = GetValue(rulePart, RecurrenceEvent.INTERVAL);
                                 int interval;
                                 // A non-numeric INTERVAL yields 0 here, replacing the default of 1
                                 // set in the constructor.
-                                Int32.TryParse(count, out interval);
+                                Int32.TryParse(intervalValue, out interval);
                                 _Interval = interval;
                             }
-                            else if (sunValue.StartsWith(RecurrenceEvent.BYMONTHDAY))
+                            else if (rulePart.StartsWith(RecurrenceEvent.BYMONTHDAY))
                             {
-                                string count = GetValue(sunValue, RecurrenceEvent.BYMONTHDAY);
+                                string dayOfMonthValue = GetValue(rulePart, RecurrenceEvent.BYMONTHDAY);
                                 int dayOfMonth;
-                                Int32.TryParse(count, out dayOfMonth);
+                                Int32.TryParse(dayOfMonthValue, out dayOfMonth);
                                 _DayOfMonth = dayOfMonth; 
                             }
                         }
@@ -411,8 +411,8 @@ namespace GCalenderSync
         {
             int startIndex = line.IndexOf(indexString) + indexString.Length;
             int length = line.Length - startIndex;
-            string date = line.Substring(startIndex, length);
-            return date;
+            string value = line.Substring(startIndex, length);
+            return value;
         }
 
         /// <summary>
@@ -426,15 +426,11 @@ namespace GCalenderSync
             string hours = "0";
             string minutes = "0";
             string seconds = "0";
-            string currentDateTime;
+            string dateText;
             string year;
             string month;
             string day;
 
-            // Only the variable is reused; the current time is overwritten by the formatted date
-            // below.
-            DateTime currentTime = System.DateTime.Now;
-            currentDateTime = currentTime.ToString();
             year = dateString.Substring(0, 4);
             month = dateString.Substring(4, 2);
             day = dateString.Substring(6, 2);
@@ -448,21 +444,21 @@ namespace GCalenderSync
                 seconds = dateString.Substring(13, 2);
             }
 
-            currentDateTime = string.Format("{0}/{1}/{2} {3}:{4}:{5}", month, day, year, hours, minutes, seconds);
+            dateText = string.Format("{0}/{1}/{2} {3}:{4}:{5}", month, day, year, hours, minutes, seconds);
 
-            DateTime PatternEndDate;
+            DateTime parsedDate;
             // The text is month first, so it is read with the invariant culture. If it cannot be
             // parsed, the result is DateTime.MinValue and no error is raised.
-            DateTime.TryParse(currentDateTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out PatternEndDate);
+            DateTime.TryParse(dateText, CultureInfo.InvariantCulture, DateTimeStyles.None, out parsedDate);
 
             // A UTC value ("Z") is turned into local time.
             if (dateString.Contains("Z"))
             {
-                PatternEndDate = DateTime.SpecifyKind(PatternEndDate, DateTimeKind.Utc).ToLocalTime();
+                parsedDate = DateTime.SpecifyKind(parsedDate, DateTimeKind.Utc).ToLocalTime();
             }
-            currentDateTime = string.Format("{0:G}", PatternEndDate);
+            dateText = string.Format("{0:G}", parsedDate);
          
-            return currentDateTime;
+            return dateText;
         }
     }
 
