@@ -588,7 +588,7 @@ namespace GCalenderSync
 
         void WriteItems(GenericEvent item);
 
-        void DeleteEvent(ref string creationTime);
+        void DeleteEvent(ref string eventID);
 
         void EditEvent(ref GenericEvent entry);
 
@@ -609,7 +609,7 @@ namespace GCalenderSync
 
         void createCalendar(ref CalendarDetails olCal, out string feedString);
 
-        void deleteCalendar(ref CalendarDetails calendarName);
+        void deleteCalendar(ref CalendarDetails calendar);
 
         void updateCalendar(ref CalendarDetails olCal);
 

@@ -16,7 +16,7 @@ namespace GCalenderSync
     public class GCalenderSyncHelper : IGCalenderSync
     {
         private SyncService _service;
-        private string[] _gCalNames;
+        private string[] _gCalIds;
 
         public GCalenderSyncHelper() { }
 
@@ -81,8 +81,6 @@ namespace GCalenderSync
         [ComVisible(true)]
         public void CreateRecurrentEvent(GenericEvent genericEvent,RecurrenceEvent newRecEvent)
         {
-            // This value is overwritten at once by the next line.
-            genericEvent.Recurrence = new RecurrenceEvent();
             genericEvent.Recurrence = newRecEvent;
             _service.CreateEvent(ref genericEvent);
 
@@ -127,12 +125,12 @@ namespace GCalenderSync
 
         private string[] getAllCalendarIds(ref CalendarDetails[] gCalendars)
         {
-            List<string> calNames = new List<string>();
+            List<string> calIds = new List<string>();
             foreach (CalendarDetails gCal in gCalendars)
             {
-                calNames.Add(gCal.CalId);
+                calIds.Add(gCal.CalId);
             }
-            return calNames.ToArray();
+            return calIds.ToArray();
         }
 
         /// <summary>
@@ -146,9 +144,9 @@ namespace GCalenderSync
             CalendarDetails[] gCalendars;
             _service.getAllCalendars(out gCalendars);
             
-            _gCalNames = getAllCalendarIds(ref gCalendars);
+            _gCalIds = getAllCalendarIds(ref gCalendars);
 
-            if (!_gCalNames.Contains(olCal.CalId))
+            if (!_gCalIds.Contains(olCal.CalId))
             {
 
                 _service.createCalendar(ref olCal, out feedString);
@@ -299,7 +297,7 @@ namespace GCalenderSync
             if (this.Duration == 24 * 60 || this.Duration == 0)
             {
                 eventTime.AllDay = true;
-            };
+            }
 
             entry.Times.Clear();
             entry.Times.Add(eventTime);
